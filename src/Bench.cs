@@ -431,11 +431,11 @@ namespace AtlasNebula
             g.DrawImageUnscaled(sky, 0, 0);
             var polys = new List<Tuple<float, PointF[], Color>>();
             Color[] tints = { Theme.Cyan, Theme.Violet, Theme.Pink, Theme.Mint };
-            // A 7 x 4 grid of cubes, each spinning at its own rate, the whole field turning slowly.
+            // A 7 x 4 grid of cubes, each spinning at its own rate, the whole field swaying.
             for (int c = 0; c < 28; c++)
             {
                 float gx = (c % 7 - 3) * 3.2f, gy = (c / 7 - 1.5f) * 3.2f;
-                double ay = t * (0.7 + c % 5 * 0.13) + c, ax = t * (0.5 + c % 3 * 0.2) + c * 0.5, field = t * 0.25;
+                double ay = t * (0.7 + c % 5 * 0.13) + c, ax = t * (0.5 + c % 3 * 0.2) + c * 0.5, field = 0.35 * Math.Sin(t * 0.6);
                 var p = new float[8][];
                 for (int k = 0; k < 8; k++)
                 {

@@ -160,8 +160,8 @@ namespace AtlasNebula
             return Loc.N(bytes / K, "#,0") + " " + Loc.K("KB");
         }
 
-        // a share (0 to 1) as a percentage in the culture's own form
-        static string Pct(double share) { return Loc.N(share, "0%"); }
+        // a share (0 to 1) as a whole percentage, written as the page writes its own
+        static string Pct(double share) { return Loc.N(share * 100, "0") + "%"; }
 
         static string Deg(double c) { return Loc.N(c, "0") + " °C"; }
 
