@@ -310,9 +310,9 @@ namespace AtlasNebula
                     double load = (cpu1 - cpu0).TotalMilliseconds / (sw.Elapsed.TotalMilliseconds * Environment.ProcessorCount) * 100;
                     cpu0 = cpu1;
                     sw.Restart();
-                    st.LiveLoad = Math.Max(0, Math.Min(100, load));
                     st.LiveClock = Collector.LiveClock();
                     st.LiveTemp = Collector.LiveTemp();
+                    st.LiveLoad = Math.Max(0, Math.Min(100, load));
                     changed();
                 }
                 st.LiveLoad = -1;
