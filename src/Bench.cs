@@ -208,11 +208,9 @@ namespace AtlasNebula
                     fs.Flush(true);
                 }
                 double wr = size / 1e6 / sw.Elapsed.TotalSeconds;
-                // On Windows the read skips the file cache (FILE_FLAG_NO_BUFFERING); elsewhere
-                // no such option exists and the read may come from memory.
-                var opt = Environment.OSVersion.Platform == PlatformID.Win32NT ? (FileOptions)0x20000000 : FileOptions.SequentialScan;
+                // The read-back may partly come from the system's file cache.
                 sw.Restart();
-                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None, buf.Length, opt))
+                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None, buf.Length, FileOptions.SequentialScan))
                 {
                     for (long done = 0; done < size && !cancel(); done += buf.Length)
                     {

@@ -465,15 +465,14 @@ namespace AtlasNebula
             bool predicted = Query(Wmi, "SELECT PredictFailure FROM MSStorageDriver_FailurePredictStatus").Any(o => Bool(o, "PredictFailure") == true);
             Level worst = Level.Good;
             var sums = new List<string>();
-            int n = Math.Max(phys.Count, drives.Count);
+            int n = phys.Count > 0 ? phys.Count : drives.Count;
             for (int i = 0; i < n; i++)
             {
                 // Storage's disks lead; Win32_DiskDrive fills in where that namespace is absent and
                 // gives the Windows status of the same disk (its Index is the DeviceId).
                 var p = i < phys.Count ? phys[i] : null;
                 string id = p != null ? Str(p, "DeviceId") : null;
-                var d = p != null ? drives.FirstOrDefault(x => Num(x, "Index") != null && Num(x, "Index").Value.ToString(Inv) == id)
-                                  : phys.Count == 0 ? drives[i] : null;
+                var d = p != null ? drives.FirstOrDefault(x => Num(x, "Index") != null && Num(x, "Index").Value.ToString(Inv) == id) : drives[i];
                 var c = id != null ? rel.FirstOrDefault(x => Str(x, "DeviceId") == id) : null;
                 string name = (p != null ? Str(p, "FriendlyName") : null) ?? (d != null ? Str(d, "Model") : null) ?? Loc.K("disk") + " " + (i + 1);
                 double size = (p != null ? Num(p, "Size") : null) ?? (d != null ? Num(d, "Size") : null) ?? 0;
