@@ -64,7 +64,8 @@ namespace AtlasNebula
         internal static int MemTestMB = 256, DiskMB = 256;
 
         // One unit of the fixed CPU workload: integer hashing and floating-point iteration, about
-        // a millisecond on a current core. The result is returned so the work cannot be dropped.
+        // a third of a millisecond on a current core. The result is returned so the work cannot be
+        // dropped.
         static double Unit(int seed)
         {
             uint x = (uint)seed * 2654435761u + 1;
@@ -112,7 +113,7 @@ namespace AtlasNebula
             double pts = CpuRun(it, cancel, threads);
             if (Cancelled(it, cancel)) return;
             it.Level = Level.Info;
-            it.Result = Loc.N(pts * 10, "#,0");
+            it.Result = Loc.N(pts, "#,0");
         }
 
         public static void RunCpu1(BenchItem it, Func<bool> cancel) { CpuResult(it, cancel, 1); }
