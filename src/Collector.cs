@@ -70,7 +70,7 @@ namespace AtlasNebula
         /// The instances a query gives, or none where the namespace, the class or WMI itself is
         /// missing.
         /// </summary>
-        internal static List<ManagementBaseObject> Query(string scope, string wql)
+        static List<ManagementBaseObject> Query(string scope, string wql)
         {
             try
             {
@@ -151,7 +151,7 @@ namespace AtlasNebula
         }
 
         // a byte count in binary units, as Windows shows sizes
-        internal static string Size(double bytes)
+        static string Size(double bytes)
         {
             const double K = 1024;
             if (bytes >= K * K * K * K) return Loc.N(bytes / (K * K * K * K), "0.#") + " " + Loc.K("TB");

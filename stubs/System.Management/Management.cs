@@ -54,16 +54,12 @@ namespace System.Management
         public void Dispose() { }
     }
 
-    public class ManagementObject : ManagementBaseObject { }
-
-    public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>, IDisposable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         readonly List<ManagementBaseObject> items;
         internal ManagementObjectCollection(List<ManagementBaseObject> items) { this.items = items; }
 
-        public int Count { get { return items.Count; } }
-        public IEnumerator<ManagementBaseObject> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
+        public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
         public void Dispose() { }
     }
 
@@ -73,8 +69,6 @@ namespace System.Management
             @"^\s*SELECT\s+(?<props>.+?)\s+FROM\s+(?<cls>\w+)(\s+WHERE\s+(?<wp>\w+)\s*=\s*(?<wv>'[^']*'|""[^""]*""|\S+))?\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
         readonly string query;
-
-        public ManagementObjectSearcher(string queryString) : this(@"root\cimv2", queryString) { }
 
         /// <summary>
         /// The scope (a WMI namespace) is accepted as on Windows; the class name alone picks the
@@ -107,7 +101,7 @@ namespace System.Management
                     string have = v is bool ? ((bool)v ? "TRUE" : "FALSE") : Convert.ToString(v, CultureInfo.InvariantCulture);
                     if (!string.Equals(have, wv, StringComparison.OrdinalIgnoreCase)) continue;
                 }
-                var o = new ManagementObject { ClassName = inst.ClassName, Selected = selected };
+                var o = new ManagementBaseObject { ClassName = inst.ClassName, Selected = selected };
                 foreach (var kv in inst.Values)
                     if (selected == null || selected.Contains(kv.Key)) o.Values[kv.Key] = kv.Value;
                 found.Add(o);
