@@ -364,6 +364,8 @@ namespace AtlasNebula
 
         readonly Stopwatch clock = new Stopwatch();
         Bitmap sky, frame;
+        // set once the run ends by itself, so only Esc or the close box counts as cancelling
+        bool stopping;
 
         public GpuWindow()
         {
@@ -378,8 +380,6 @@ namespace AtlasNebula
             KeyDown += (s, e) => { if (e.KeyCode == Keys.Escape) { Escaped = true; Close(); } };
             FormClosing += (s, e) => { if (!stopping) Escaped = true; };
         }
-
-        bool stopping;
 
         /// <summary>
         /// Draws frames until stop() turns true or the window closes; about twice a second the

@@ -24,7 +24,7 @@ namespace AtlasNebula
 
         public static Report Collect(Action<string, int> progress)
         {
-            var r = new Report { PcName = Environment.MachineName, Time = DateTime.Now };
+            var r = new Report();
             bool admin = IsAdmin();
             progress("st_system", 2);
             var cs = Query(Cimv2, "SELECT Manufacturer, Model, PCSystemType FROM Win32_ComputerSystem").FirstOrDefault();
