@@ -656,8 +656,8 @@ namespace AtlasNebula
                 Logo(g, cx, y + markSz / 2f, markSz);
 
                 using (var path = new GraphicsPath())
+                using (var sf = new StringFormat(StringFormat.GenericTypographic) { Alignment = StringAlignment.Center })
                 {
-                    var sf = new StringFormat(StringFormat.GenericTypographic) { Alignment = StringAlignment.Center };
                     // The title is added to a path rather than drawn as text so it can be stroked
                     // for a glow and filled with a gradient. AddString takes the font size in em
                     // units, so it is given fTitle.Size.
