@@ -482,25 +482,25 @@ namespace AtlasNebula {
             // For example, a 600 px view of a 2400 px page on a 584 px track gives 146 px.
             float bh = Math.Max(40 * S, th * ViewH / page.Height);
             // scroll / MaxScroll is between 0 and 1, because this runs only when MaxScroll > 0.
-            float kop = ty + (th - bh) * (scroll / MaxScroll);
+            float thumbY = ty + (th - bh) * (scroll / MaxScroll);
             bool hov = hover == "thumb" || dragThumb;
             float tw = (hov ? 6 : 4) * S;
             var track = new RectangleF(W - tw - 4 * S, ty, tw, th);
-            var thumb = new RectangleF(track.X, kop, tw, bh);
+            var thumb = new RectangleF(track.X, thumbY, tw, bh);
             // The hit areas are 16*S wide, wider than the 4–6*S bar drawn, so the bar is easier to
             // grab.
             hits["track"] = new RectangleF(W - 16 * S, ty, 16 * S, th);
-            hits["thumb"] = new RectangleF(W - 16 * S, kop, 16 * S, bh);
+            hits["thumb"] = new RectangleF(W - 16 * S, thumbY, 16 * S, bh);
             using (var p = Theme.Round(track, tw / 2f)) using (var b = new SolidBrush(Color.FromArgb(30, 255, 255, 255))) g.FillPath(b, p);
             using (var p = Theme.Round(thumb, tw / 2f))
             using (var b = new LinearGradientBrush(thumb, Theme.A(Theme.Cyan, hov ? 255 : 190), Theme.A(Theme.Violet, hov ? 255 : 190), 90f)) g.FillPath(b, p);
         }
 
         void PaintLoading(Graphics g, int W, int H) {
-            float cxx = W / 2f, cyy = TitleH + (H - TitleH - BarH) / 2f - 30 * S;
+            float cx = W / 2f, cy = TitleH + (H - TitleH - BarH) / 2f - 30 * S;
             float R = 70 * S;
             using (var path = new GraphicsPath()) {
-                path.AddEllipse(cxx - R * 1.6f, cyy - R * 1.6f, R * 3.2f, R * 3.2f);
+                path.AddEllipse(cx - R * 1.6f, cy - R * 1.6f, R * 3.2f, R * 3.2f);
                 using (var b = new PathGradientBrush(path)) {
                     b.CenterColor = Theme.A(Theme.Violet, 90);
                     b.SurroundColors = new[] { Theme.A(Theme.Violet, 0) };
@@ -511,19 +511,19 @@ namespace AtlasNebula {
                 float ws = R * (0.55f + i * 0.28f);
                 float ang = anim * (120 - i * 35) * (i % 2 == 0 ? 1 : -1);
                 using (var ring = new Pen(Color.FromArgb(40, 160, 180, 255), 1.2f * S))
-                    g.DrawEllipse(ring, cxx - ws, cyy - ws, ws * 2, ws * 2);
-                using (var b = new LinearGradientBrush(new RectangleF(cxx - ws, cyy - ws, ws * 2, ws * 2), i == 1 ? Theme.Pink : Theme.Cyan, Theme.Violet, ang))
+                    g.DrawEllipse(ring, cx - ws, cy - ws, ws * 2, ws * 2);
+                using (var b = new LinearGradientBrush(new RectangleF(cx - ws, cy - ws, ws * 2, ws * 2), i == 1 ? Theme.Pink : Theme.Cyan, Theme.Violet, ang))
                 using (var arc = new Pen(b, 3f * S) { StartCap = LineCap.Round, EndCap = LineCap.Round })
-                    g.DrawArc(arc, cxx - ws, cyy - ws, ws * 2, ws * 2, ang, 80 + i * 30);
+                    g.DrawArc(arc, cx - ws, cy - ws, ws * 2, ws * 2, ang, 80 + i * 30);
                 double rad = (ang + 80 + i * 30) * Math.PI / 180;
                 using (var b = new SolidBrush(Color.White))
-                    g.FillEllipse(b, (float)(cxx + Math.Cos(rad) * ws) - 3 * S, (float)(cyy + Math.Sin(rad) * ws) - 3 * S, 6 * S, 6 * S);
+                    g.FillEllipse(b, (float)(cx + Math.Cos(rad) * ws) - 3 * S, (float)(cy + Math.Sin(rad) * ws) - 3 * S, 6 * S, 6 * S);
             }
             using (var path = new GraphicsPath()) {
                 float cr = R * 0.3f;
-                path.AddEllipse(cxx - cr, cyy - cr, cr * 2, cr * 2);
+                path.AddEllipse(cx - cr, cy - cr, cr * 2, cr * 2);
                 using (var b = new PathGradientBrush(path)) {
-                    b.CenterPoint = new PointF(cxx - cr * 0.3f, cyy - cr * 0.35f);
+                    b.CenterPoint = new PointF(cx - cr * 0.3f, cy - cr * 0.35f);
                     b.CenterColor = Color.FromArgb(230, 220, 255);
                     b.SurroundColors = new[] { Color.FromArgb(70, 30, 150) };
                     g.FillPath(b, path);
@@ -532,13 +532,13 @@ namespace AtlasNebula {
             using (var f = Theme.FD(16 * S))
             using (var f2 = Theme.F(Theme.Body, 13 * S))
             using (var sf = new StringFormat { Alignment = StringAlignment.Center }) {
-                float ty = cyy + R + 34 * S;
+                float ty = cy + R + 34 * S;
                 using (var b = new SolidBrush(Theme.Text)) g.DrawString(Loc.T("scanning"), f, b, new RectangleF(0, ty, W, 30 * S), sf);
                 // The dot count cycles 1, 2, 3 as anim grows.
                 string dots = new string('.', 1 + (int)(anim * 3) % 3);
                 using (var b = new SolidBrush(Theme.Cyan)) g.DrawString(Loc.T(stepText) + dots, f2, b, new RectangleF(0, ty + 30 * S, W, 24 * S), sf);
                 float bw = Math.Min(260 * S, W - 80 * S);
-                var br = new RectangleF(cxx - bw / 2, ty + 64 * S, bw, 5 * S);
+                var br = new RectangleF(cx - bw / 2, ty + 64 * S, bw, 5 * S);
                 using (var path = Theme.Round(br, br.Height / 2f)) {
                     using (var b = new SolidBrush(Color.FromArgb(40, 255, 255, 255))) g.FillPath(b, path);
                 }
