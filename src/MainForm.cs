@@ -407,7 +407,7 @@ namespace AtlasNebula {
                 float rawW = (avail - gap * (nb - 1)) / (nb + 0.35f);
                 // The 0.35 added to nb above is copy's extra share, so the widths always add up to
                 // avail.
-                float w0 = rawW * 1.35f, w1 = rawW, w2 = rawW;   // copy first and widest
+                float w0 = rawW * 1.35f, w1 = rawW;   // copy first and widest
                 // The group is right-aligned against the window edge. brx is recomputed from
                 // avail, so the 12*S gap left of the pills is kept only when the 165*S cap does
                 // not apply.
@@ -417,7 +417,6 @@ namespace AtlasNebula {
                     float bw = i == 0 ? w0 : w1;
                     var br2 = new RectangleF(cx, py, bw, ph);
                     cx += bw + gap;
-                    w2 = bw;
                     hits[names[i]] = br2;
                     bool hv = hover == names[i], pr = pressed == names[i], dis = loading;
                     using (var path = Theme.Round(br2, 12 * S)) {
@@ -431,9 +430,9 @@ namespace AtlasNebula {
                     var col = dis ? Theme.Dim : names[i] == "copy" ? Color.FromArgb(8, 10, 28) : Theme.Text;
                     float io = 13 * S;
                     var sz = g.MeasureString(labels[i], f, PointF.Empty, StringFormat.GenericTypographic);
-                    // w2 holds the current button's width. The icon is dropped when the label plus
-                    // icon would not fit with 22*S of padding.
-                    bool showIcon = w2 > sz.Width + io + 22 * S;
+                    // The icon is dropped when the label plus icon would not fit the button's width
+                    // with 22*S of padding.
+                    bool showIcon = bw > sz.Width + io + 22 * S;
                     float contentW = sz.Width + (showIcon ? io + 6 * S : 0);
                     float tx = br2.X + (br2.Width - contentW) / 2f;
                     if (showIcon) {
