@@ -415,16 +415,16 @@ namespace AtlasNebula {
                 float cx = brx;
                 for (int i = 0; i < nb; i++) {
                     float bw = i == 0 ? w0 : w1;
-                    var br2 = new RectangleF(cx, py, bw, ph);
+                    var pill = new RectangleF(cx, py, bw, ph);
                     cx += bw + gap;
-                    hits[names[i]] = br2;
+                    hits[names[i]] = pill;
                     bool hv = hover == names[i], pr = pressed == names[i], dis = loading;
-                    using (var path = Theme.Round(br2, 12 * S)) {
+                    using (var path = Theme.Round(pill, 12 * S)) {
                         var cb = pr ? Color.FromArgb(200, 40, 46, 110) : hv ? Color.FromArgb(190, 30, 34, 86) : Color.FromArgb(150, 18, 20, 52);
                         if (names[i] == "copy" && !loading)
-                            using (var b = new LinearGradientBrush(br2, Theme.A(Theme.Cyan, pr ? 150 : hv ? 230 : 200), Theme.A(Theme.Violet, pr ? 150 : hv ? 240 : 210), 0f)) g.FillPath(b, path);
+                            using (var b = new LinearGradientBrush(pill, Theme.A(Theme.Cyan, pr ? 150 : hv ? 230 : 200), Theme.A(Theme.Violet, pr ? 150 : hv ? 240 : 210), 0f)) g.FillPath(b, path);
                         else using (var b = new SolidBrush(cb)) g.FillPath(b, path);
-                        using (var lb = new LinearGradientBrush(br2, Theme.A(Theme.Cyan, hv ? 220 : 120), Theme.A(Theme.Pink, hv ? 180 : 90), 0f))
+                        using (var lb = new LinearGradientBrush(pill, Theme.A(Theme.Cyan, hv ? 220 : 120), Theme.A(Theme.Pink, hv ? 180 : 90), 0f))
                         using (var pen = new Pen(lb, 1f * S)) g.DrawPath(pen, path);
                     }
                     var col = dis ? Theme.Dim : names[i] == "copy" ? Color.FromArgb(8, 10, 28) : Theme.Text;
@@ -434,12 +434,12 @@ namespace AtlasNebula {
                     // with 22*S of padding.
                     bool showIcon = bw > sz.Width + io + 22 * S;
                     float contentW = sz.Width + (showIcon ? io + 6 * S : 0);
-                    float tx = br2.X + (br2.Width - contentW) / 2f;
+                    float tx = pill.X + (pill.Width - contentW) / 2f;
                     if (showIcon) {
-                        BtnIcon(g, names[i], new RectangleF(tx, br2.Y + (ph - io) / 2f, io, io), dis ? Theme.Dim : names[i] == "copy" ? Color.FromArgb(8, 10, 28) : Theme.Cyan);
+                        BtnIcon(g, names[i], new RectangleF(tx, pill.Y + (ph - io) / 2f, io, io), dis ? Theme.Dim : names[i] == "copy" ? Color.FromArgb(8, 10, 28) : Theme.Cyan);
                         tx += io + 6 * S;
                     }
-                    using (var b = new SolidBrush(col)) g.DrawString(labels[i], f, b, tx, br2.Y + (ph - f.GetHeight(g)) / 2f + 0.5f * S, StringFormat.GenericTypographic);
+                    using (var b = new SolidBrush(col)) g.DrawString(labels[i], f, b, tx, pill.Y + (ph - f.GetHeight(g)) / 2f + 0.5f * S, StringFormat.GenericTypographic);
                 }
             }
         }
