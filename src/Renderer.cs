@@ -110,12 +110,12 @@ namespace AtlasNebula
         {
             // All text is drawn from the localized copy; the raw report is only its source.
             var r = raw.Localized();
-            using (var r1 = new Renderer(width, scale))
+            using (var renderer = new Renderer(width, scale))
             {
                 // A null bench gets a fresh BenchState so Layout and BenchCard never have to check
                 // for null.
-                r1.bench = bench ?? new BenchState();
-                r1.drawBench = drawBench;
+                renderer.bench = bench ?? new BenchState();
+                renderer.drawBench = drawBench;
                 float pageH;
                 using (var m = new Bitmap(4, 4))
                 using (var mg = Graphics.FromImage(m))
@@ -126,7 +126,7 @@ namespace AtlasNebula
                     // height is known. The scratch Graphics gets the same Theme.Quality settings
                     // so text metrics match the drawing pass; otherwise the measured and drawn
                     // heights could differ and content would be clipped at the bottom.
-                    pageH = r1.Layout(mg, r, laptop, false);
+                    pageH = renderer.Layout(mg, r, laptop, false);
                 }
 
                 // Rounded up so the last fractional pixel row of the footer still fits; e.g. a
@@ -144,7 +144,7 @@ namespace AtlasNebula
                     // Second pass with draw=true over the backdrop. It must walk exactly the same
                     // layout as the measuring pass, so any branch that depends on draw may change
                     // painting but never a returned height.
-                    r1.Layout(g, r, laptop, true);
+                    renderer.Layout(g, r, laptop, true);
                     // Widgets are drawn last so the clock and calendar sit on top of the hero
                     // header in the top corners.
                     if (clock != null)
@@ -156,7 +156,7 @@ namespace AtlasNebula
                 // benchRect is assigned by Layout during both passes; the value kept is the one
                 // from the drawing pass, in bitmap pixels, so a caller can redraw the interactive
                 // bench card in the same place.
-                benchRect = r1.benchRect;
+                benchRect = renderer.benchRect;
                 return bmp;
             }
         }
@@ -314,19 +314,19 @@ namespace AtlasNebula
                 // the current UI language.
                 string txt = t.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
                 SizeF sz = g.MeasureString(txt, tf, PointF.Empty, StringFormat.GenericTypographic);
-                float ty2 = cy + r + P(wide ? 10 : 5);
+                float textY = cy + r + P(wide ? 10 : 5);
                 using (var sh = new SolidBrush(Theme.A(Theme.Violet, 90)))
                 {
                     // A violet copy offset by one unit down and right is drawn first as a drop
                     // shadow.
-                    g.DrawString(txt, tf, sh, cx - sz.Width / 2f + P(1), ty2 + P(1), StringFormat.GenericTypographic);
+                    g.DrawString(txt, tf, sh, cx - sz.Width / 2f + P(1), textY + P(1), StringFormat.GenericTypographic);
                 }
 
                 // The gradient rectangle is one pixel larger than the text so the brush has a
                 // non-empty area even for narrow text.
-                using (var lg = new LinearGradientBrush(new RectangleF(cx - sz.Width / 2f, ty2, sz.Width + 1, sz.Height + 1), Theme.Cyan, Theme.Pink, 0f))
+                using (var lg = new LinearGradientBrush(new RectangleF(cx - sz.Width / 2f, textY, sz.Width + 1, sz.Height + 1), Theme.Cyan, Theme.Pink, 0f))
                 {
-                    g.DrawString(txt, tf, lg, cx - sz.Width / 2f, ty2, StringFormat.GenericTypographic);
+                    g.DrawString(txt, tf, lg, cx - sz.Width / 2f, textY, StringFormat.GenericTypographic);
                 }
             }
         }
@@ -348,8 +348,8 @@ namespace AtlasNebula
             {
                 // The halo ellipse is the card inflated by 45 percent of its size on each side, so
                 // the glow spills well beyond the card.
-                var hr2 = RectangleF.Inflate(r, r.Width * 0.45f, r.Height * 0.45f);
-                halo.AddEllipse(hr2);
+                var haloRect = RectangleF.Inflate(r, r.Width * 0.45f, r.Height * 0.45f);
+                halo.AddEllipse(haloRect);
                 using (var pg = new PathGradientBrush(halo)
                 {
                     CenterColor = Theme.A(Theme.Cyan, 45),
@@ -432,9 +432,9 @@ namespace AtlasNebula
                     // the abbreviated day name, which fits the narrower card.
                     string week = wide ? di.GetDayName(t.DayOfWeek).ToUpper(Loc.Culture) + "  ·  " + t.Year : di.GetAbbreviatedDayName(t.DayOfWeek).ToUpper(Loc.Culture);
                     using (var fw = Theme.F(Theme.Body, P(wide ? 10 : 8), true))
-                    using (var bw2 = new SolidBrush(Theme.Cyan))
+                    using (var bw = new SolidBrush(Theme.Cyan))
                     {
-                        g.DrawString(week, fw, bw2, new RectangleF(r.X + P(4), bodyY + bodyH * 0.64f, r.Width - P(8), bodyH * 0.3f), sf);
+                        g.DrawString(week, fw, bw, new RectangleF(r.X + P(4), bodyY + bodyH * 0.64f, r.Width - P(8), bodyH * 0.3f), sf);
                     }
                 }
             }
@@ -463,10 +463,10 @@ namespace AtlasNebula
                 // separated by gap.
                 y += StatusCard(g, r, laptop, pad, y, inner, draw, -1);
                 y += gap;
-                float bh2 = BenchHeight(g, inner);
+                float benchH = BenchHeight(g, inner);
                 // benchRect is recorded in both passes even when the bench is not drawn, so a
                 // caller can still paint it there.
-                benchRect = new RectangleF(pad, y, inner, bh2);
+                benchRect = new RectangleF(pad, y, inner, benchH);
                 if (draw && drawBench)
                 {
                     // The page always draws the bench non-interactively with no hit map; the
@@ -474,7 +474,7 @@ namespace AtlasNebula
                     BenchCard(g, benchRect, bench, false, null, null, null, DateTime.Now);
                 }
 
-                y += bh2;
+                y += benchH;
                 foreach (var s in secs)
                 {
                     y += gap;
@@ -600,7 +600,7 @@ namespace AtlasNebula
                     {
                         // Each column keeps its own running y, because stacked columns advance
                         // independently within the row.
-                        float cy2 = y; // this column's growing y
+                        float colY = y; // this column's growing y
                         float cx = pad + col * (cw + gap);
                         float real = col == 0 ? cwL : cwR;
                         for (int i = 0; i < row[col].Count; i++)
@@ -613,8 +613,8 @@ namespace AtlasNebula
                                 slot += rh - real;
                             }
 
-                            Card(g, row[col][i], cx, cy2, cw, draw, slot);
-                            cy2 += slot + gap;
+                            Card(g, row[col][i], cx, colY, cw, draw, slot);
+                            colY += slot + gap;
                         }
                     }
 
@@ -1653,16 +1653,16 @@ namespace AtlasNebula
             if (draw)
             {
                 var tr = new RectangleF(x, y, tile, tile);
-                using (var path3 = Theme.Round(tr, P(7)))
+                using (var path = Theme.Round(tr, P(7)))
                 {
                     using (var fill = new LinearGradientBrush(tr, Theme.A(Theme.Cyan, 60), Theme.A(Theme.Violet, 60), 45f))
                     {
-                        g.FillPath(fill, path3);
+                        g.FillPath(fill, path);
                     }
 
                     using (var pen = new Pen(Theme.A(Theme.Cyan, 120), P(1)))
                     {
-                        g.DrawPath(pen, path3);
+                        g.DrawPath(pen, path);
                     }
                 }
 
@@ -1703,12 +1703,12 @@ namespace AtlasNebula
                 }
             }
 
-            using (var path4 = Theme.Round(r, rad))
+            using (var path = Theme.Round(r, rad))
             {
                 using (var body = new LinearGradientBrush(r, Color.FromArgb(hero ? 205 : 195, 18, 21, 54),
                                                           Color.FromArgb(hero ? 215 : 205, 9, 10, 30), 90f))
                 {
-                    g.FillPath(body, path4);
+                    g.FillPath(body, path);
                 }
 
                 // The gloss band covers the top 60 units, or the whole card if it is shorter,
@@ -1717,7 +1717,7 @@ namespace AtlasNebula
                 using (var gloss = new LinearGradientBrush(gr, Color.FromArgb(18, 160, 180, 255), Color.FromArgb(0, 160, 180, 255), 90f))
                 {
                     var st = g.Save();
-                    g.SetClip(path4);
+                    g.SetClip(path);
                     // Filled one pixel short so the gradient's wrapped end colour does not show as
                     // a line at its bottom.
                     g.FillRectangle(gloss, gr.X, gr.Y, gr.Width, gr.Height - 1);
@@ -1727,7 +1727,7 @@ namespace AtlasNebula
                 using (var edge = new LinearGradientBrush(r, Theme.A(Theme.Cyan, 150), Theme.A(Theme.Violet, 70), 60f))
                 using (var pen = new Pen(edge, P(1.1f)))
                 {
-                    g.DrawPath(pen, path4);
+                    g.DrawPath(pen, path);
                 }
             }
 
@@ -1922,12 +1922,12 @@ namespace AtlasNebula
             {
                 foreach (var ch in text)
                 {
-                    string one_ = ch.ToString();
+                    string glyph = ch.ToString();
                     // Characters are drawn one at a time to add letter spacing, which GDI+ text
                     // drawing does not offer; strings that rely on shaping across characters are
                     // drawn glyph by glyph.
-                    g.DrawString(one_, f, br, x, y, wrap);
-                    x += g.MeasureString(one_, f, PointF.Empty, wrap).Width + track;
+                    g.DrawString(glyph, f, br, x, y, wrap);
+                    x += g.MeasureString(glyph, f, PointF.Empty, wrap).Width + track;
                 }
             }
         }
