@@ -1469,7 +1469,7 @@ namespace AtlasNebula
             }
             else
             {
-                note = interactive ? Loc.T("b_note") : Loc.T("b_note");
+                note = Loc.T("b_note");
             }
 
             using (var nb = new SolidBrush(nc))
