@@ -352,17 +352,17 @@ namespace AtlasNebula {
                 // Below 860*S the full language strip no longer fits, so a single segment cycles
                 // through the languages instead.
                 if (W >= 860 * S) {
-                    float wZh = 44 * S, wOther = 54 * S;
+                    float wOther = 44 * S, wZh = 54 * S;
                     // The strip width assumes five narrow segments plus the wider one at index 5.
                     // This matches the per-index width inside the loop.
-                    float wTot = wZh * 5 + wOther;
+                    float wTot = wOther * 5 + wZh;
                     using (var path = Theme.Round(new RectangleF(lx, py, wTot, ph), ph / 2f)) {
                         using (var bg = new SolidBrush(Color.FromArgb(160, 20, 22, 56))) g.FillPath(bg, path);
                         using (var pen = new Pen(Theme.A(Theme.Violet, 110), 1f * S)) g.DrawPath(pen, path);
                     }
                     float x2 = lx;
                     for (int i = 0; i < Loc.Codes.Length; i++) {
-                        float width = i == 5 ? wOther : wZh;
+                        float width = i == 5 ? wZh : wOther;
                         var sr = new RectangleF(x2, py, width, ph);
                         string key = "lang_" + i;
                         hits[key] = sr;
