@@ -510,7 +510,7 @@ namespace AtlasNebula
                 // Battery sections are kept out of the paired grid and later drawn full width
                 // below it.
                 var left = secs.Where(s => s.Icon != "battery").ToList();
-                var right = secs.Where(s => s.Icon == "battery").ToList();
+                var fullWidth = secs.Where(s => s.Icon == "battery").ToList();
                 var rows = new List<List<Section>[]>();
                 // Sections are consumed two at a time into rows of a left and a right column. When
                 // two cards differ in height by more than 90 units, a third card is stacked under
@@ -542,7 +542,7 @@ namespace AtlasNebula
 
                         // Inserted at the front so it comes before any battery sections in the
                         // full-width run.
-                        right.Insert(0, l);
+                        fullWidth.Insert(0, l);
                         break;
                     }
 
@@ -622,7 +622,7 @@ namespace AtlasNebula
                 }
 
                 // Full-width battery sections and any unpaired leftover follow the grid.
-                foreach (var s in right)
+                foreach (var s in fullWidth)
                 {
                     y += gap;
                     y += Card(g, s, pad, y, inner, draw, -1);
